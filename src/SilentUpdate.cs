@@ -25,11 +25,13 @@ namespace AlviVo
             progress.Report((10, Z("Installationsdatei wird entpackt.", "Unpacking the installer."), true));
             string setup = WriteInstaller();
             progress.Report((55, Z("Programmdateien werden installiert.", "Installing program files."), true));
+            // Through the shell, so that an installer that needs elevation can ask for it.
             var start = new ProcessStartInfo(setup, "/VERYSILENT /SUPPRESSMSGBOXES /NORESTART")
             {
-                UseShellExecute = false
+                UseShellExecute = true
             };
-            using (var installer = Process.Start(start))
+            using (var installer = Process.Start(start)
+                ?? throw new InvalidOperationException("Installer start failed."))
             {
                 installer.WaitForExit();
                 if (installer.ExitCode != 0)
