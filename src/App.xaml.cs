@@ -112,7 +112,7 @@ namespace AlviVo
             bool dark = (Array.Exists(args, arg => arg == "--ui-theme=dark") ? "dark"
                 : Array.Exists(args, arg => arg == "--ui-theme=light") ? "light"
                 : ReadPreference("mode", "light|dark")) == "dark";
-            string Z(string de, string en) { return english ? en : de; }
+            string Localized(string de, string en) { return english ? en : de; }
             var window = new UpdateProgressWindow(english, dark);
             MainWindow = window;
             window.Show();
@@ -125,7 +125,7 @@ namespace AlviVo
             {
                 string application = await System.Threading.Tasks.Task.Run(
                     () => SilentUpdate.Run(args, progress, english));
-                window.Update(100, Z("Installation abgeschlossen. NORNETRA wird geöffnet …",
+                window.Update(100, Localized("Installation abgeschlossen. NORNETRA wird geöffnet …",
                     "Installation complete. Opening NORNETRA …"), false);
                 // Keeps the completion message visible briefly before the relaunch.
                 await System.Threading.Tasks.Task.Delay(750);
@@ -142,7 +142,7 @@ namespace AlviVo
             catch (Exception ex)
             {
                 Trace.TraceError("NORNETRA update: " + ex);
-                System.Windows.MessageBox.Show(window, Z(
+                System.Windows.MessageBox.Show(window, Localized(
                     "Das Update konnte nicht abgeschlossen oder die App nicht geöffnet werden. "
                     + "Bitte öffne NORNETRA über das Startmenü und prüfe die Version.",
                     "The update could not finish or the app could not open. "

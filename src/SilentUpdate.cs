@@ -14,7 +14,7 @@ namespace AlviVo
         public static string Run(string[] args, IProgress<(int Percent, string Status, bool Working)> progress,
             bool english)
         {
-            string Z(string de, string en) { return english ? en : de; }
+            string Localized(string de, string en) { return english ? en : de; }
             // The running app passes its own exe, so the updated one can be relaunched.
             string application = args
                 .Where(arg => arg.StartsWith("--app=", StringComparison.Ordinal))
@@ -22,9 +22,9 @@ namespace AlviVo
                 .FirstOrDefault();
             if (string.IsNullOrEmpty(application))
                 throw new ArgumentException("Missing --app=<path> of the app to relaunch.");
-            progress.Report((10, Z("Installationsdatei wird entpackt.", "Unpacking the installer."), true));
+            progress.Report((10, Localized("Installationsdatei wird entpackt.", "Unpacking the installer."), true));
             string setup = WriteInstaller();
-            progress.Report((55, Z("Programmdateien werden installiert.", "Installing program files."), true));
+            progress.Report((55, Localized("Programmdateien werden installiert.", "Installing program files."), true));
             // Through the shell, so that an installer that needs elevation can ask for it.
             var start = new ProcessStartInfo(setup, "/VERYSILENT /SUPPRESSMSGBOXES /NORESTART")
             {
