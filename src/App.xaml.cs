@@ -36,8 +36,7 @@ namespace AlviVo
                     }
                     // Construct and close without showing, so only construction is tested. Under
                     // explicit shutdown mode the close does not end the app.
-                    var mainWindow = new MainWindow();
-                    mainWindow.Close();
+                    new MainWindow().Close();
                     foreach (bool dark in new[] { false, true })
                     {
                         var progress = new UpdateProgressWindow(false, dark);
